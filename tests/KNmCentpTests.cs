@@ -38,7 +38,7 @@ namespace KNmCentpBD.Tests
 
             Assert.Equal(1, this.bridge.ProgramLogin(new object[] { "admin", "wrong" }, out dataOut, out error));
             Assert.Empty((object[])dataOut);
-            Assert.Contains("refused", error);
+            Assert.Equal("Login refused for user admin", error);
         }
 
         [Fact]
@@ -120,7 +120,7 @@ namespace KNmCentpBD.Tests
         public void CallBeforeLoginGivesTheServerFault()
         {
             var exception = Assert.Throws<COMException>(() => this.bridge.GenerarRMT(new object[] { "a" }));
-            Assert.Contains("login", exception.Message);
+            Assert.Equal("GenerarRMT needs a login first", exception.Message);
         }
 
         [Fact]
