@@ -522,12 +522,17 @@ namespace KNmCentpBD
 
         /// <summary>
         /// Stores the address and project for later reconnects and replaces the current channel
-        /// with a new one. Any earlier login must be repeated on the new channel.
+        /// with a new one, aborting the old one. Any earlier login must be repeated on the new
+        /// channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<ICentpServiceContract>(valueA, valueB).Channel;
         }
 
