@@ -9,20 +9,20 @@ namespace KNmCentpBD
     using KactusDiscovery;
 
     /// <summary>
-    /// COM-visible bridge that forwards each call to the WCF channel in com. Server faults and
+    /// COM-visible bridge that forwards each call over its WCF channel. Server faults and
     /// other failures reach the COM client as COMException. Some calls reconnect and retry once on
-    /// communication loss or timeout. Set_Appserver must run before any other call, because com
+    /// communication loss or timeout. Set_Appserver must run before any other call, because channel
     /// stays null until then.
     /// </summary>
     [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), Guid("6D9B25F3-79FF-4B3F-B7B8-806356F42BA7"), ProgId("KNmCentpBD.KNmCentp")]
     public class KNmCentp : IKNmCentp, IAppServer, IDisposable
     {
-        private ICentpServiceContract com;
+        private ICentpServiceContract channel;
         private object g_data_in;
         private object g_data_out;
-        private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_txtError;
+        private string g_address;
+        private string g_project;
 
         /// <summary>
         /// Sends a delta of changes to the named provider. A null result is returned as
@@ -32,7 +32,7 @@ namespace KNmCentpBD
         {
             try
             {
-                var r = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return r == null ? DBNull.Value : r;
             }
             catch (FaultException exception)
@@ -45,13 +45,13 @@ namespace KNmCentpBD
                 // the sibling catches, so a second failure reaches the caller unwrapped, not as
                 // COMException.
                 this.InicializaServer();
-				var r = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				return r == null ? DBNull.Value : r;
 			}
             catch (TimeoutException)
             {
                 this.InicializaServer();
-				var r = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				return r == null ? DBNull.Value : r;
 			}
             catch (Exception exception)
@@ -81,12 +81,12 @@ namespace KNmCentpBD
             }
             // An existing object[] is passed as is. Any other scalar is wrapped, so 5 becomes { 5
             // } and "" becomes { "" }.
-            object[] objArray = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+            object[] paramArray = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
             try
             {
-                var recordset = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                var recordset = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
                 // The caller's Params is always reset to "" after a successful call. Values the
-                // server writes back into objArray are not copied to it.
+                // server writes back into paramArray are not copied to it.
                 Params = "";
                 return recordset;
             }
@@ -97,14 +97,14 @@ namespace KNmCentpBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                var recordset = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                var recordset = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
 				Params = "";
 				return recordset;
 			}
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                var recordset = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                var recordset = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
                 Params = "";
                 return recordset;
             }
@@ -120,10 +120,10 @@ namespace KNmCentpBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objArray = Data is DBNull ? new object[] { "" } : (object[])Data;
+            object[] dataArray = Data is DBNull ? new object[] { "" } : (object[])Data;
             try
             {
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.channel.AS_DataRequest(ProviderName, dataArray);
             }
             catch (FaultException exception)
             {
@@ -132,13 +132,13 @@ namespace KNmCentpBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.channel.AS_DataRequest(ProviderName, dataArray);
             }
             catch (TimeoutException exception)
             {
                 // Here a timeout is not retried. The COM message is the exception type name
-                // followed by the fixed inactivity text in Message, not the original message.
-                throw new COMException(exception.GetType().FullName + this.Message);
+                // followed by the fixed inactivity text in InactivityMessage, not the original message.
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -150,7 +150,7 @@ namespace KNmCentpBD
         {
             try
             {
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (FaultException exception)
             {
@@ -161,11 +161,11 @@ namespace KNmCentpBD
                 // On communication loss the bridge reconnects, logs in again and retries once. A
                 // timeout is reported as an inactivity error.
                 this.InicializaServer();
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -177,7 +177,7 @@ namespace KNmCentpBD
         {
             try
             {
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException exception)
             {
@@ -186,11 +186,11 @@ namespace KNmCentpBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -202,7 +202,7 @@ namespace KNmCentpBD
         {
             try
             {
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException exception)
             {
@@ -211,11 +211,11 @@ namespace KNmCentpBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -229,7 +229,7 @@ namespace KNmCentpBD
             {
                 // Unlike AS_GetRecords, this call never reconnects. A communication error is
                 // passed on with its own message.
-                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                this.channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException exception)
             {
@@ -241,7 +241,7 @@ namespace KNmCentpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -262,7 +262,7 @@ namespace KNmCentpBD
                 this.g_data_in = p_data_in;
                 // p_data_in must be an object[]. Any other value, including DBNull, fails the cast
                 // and is reported as COMException.
-                var r = this.com.ProgramLogin((object[])p_data_in, out var aux, out p_txtError);
+                var r = this.channel.ProgramLogin((object[])p_data_in, out var aux, out p_txtError);
                 p_data_out = aux;
                 return r;
             }
@@ -292,10 +292,10 @@ namespace KNmCentpBD
         {
             // A DBNull input is sent as { "" }. Generic never reconnects, and both communication
             // loss and timeout report the fixed inactivity text.
-            object[] pDataIN2 = pDataIN is DBNull ? new object[] { "" } : (object[])pDataIN;
+            object[] dataInArray = pDataIN is DBNull ? new object[] { "" } : (object[])pDataIN;
             try
             {
-                var r = this.com.Generic(pDataIN2, out var aux);
+                var r = this.channel.Generic(dataInArray, out var aux);
                 pDataOUT = aux;
                 return r;
             }
@@ -305,11 +305,11 @@ namespace KNmCentpBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -321,7 +321,7 @@ namespace KNmCentpBD
         {
             try
             {
-                return this.com.BuscarFechaServidor();
+                return this.channel.BuscarFechaServidor();
             }
             catch (FaultException exception)
             {
@@ -331,11 +331,11 @@ namespace KNmCentpBD
             {
                 // These messages put two spaces between the type name and the text, unlike the AS_
                 // methods.
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -347,7 +347,7 @@ namespace KNmCentpBD
         {
             try
             {
-                this.com.ActualizarSalidas(pStCodProg);
+                this.channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException exception)
             {
@@ -355,11 +355,11 @@ namespace KNmCentpBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -371,7 +371,7 @@ namespace KNmCentpBD
         {
             try
             {
-                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out var aux);
+                this.channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out var aux);
 				pDataOUT = aux;
             }
             catch (FaultException exception)
@@ -380,11 +380,11 @@ namespace KNmCentpBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -396,7 +396,7 @@ namespace KNmCentpBD
         {
             try
             {
-                return this.com.GenerarRMT((object[])pDataIN);
+                return this.channel.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException exception)
             {
@@ -404,11 +404,11 @@ namespace KNmCentpBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -420,7 +420,7 @@ namespace KNmCentpBD
         {
             try
             {
-                this.com.AsignaEmpresa((object[])pDataIN);
+                this.channel.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException exception)
             {
@@ -428,11 +428,11 @@ namespace KNmCentpBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -449,7 +449,7 @@ namespace KNmCentpBD
             try
             {
                 // pDataIN must be an object[]. The cast is repeated on the retry paths.
-                var r = this.com.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
+                var r = this.channel.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
                 pDataOUT = aux;
                 return r;
             }
@@ -460,14 +460,14 @@ namespace KNmCentpBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                var r = this.com.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
+                var r = this.channel.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
 				pDataOUT = aux;
                 return r;
 			}
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                var r = this.com.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
+                var r = this.channel.EjecutarSQL((object[])pDataIN, out var aux, out pStError);
                 pDataOUT = aux;
                 return r;
             }
@@ -481,7 +481,7 @@ namespace KNmCentpBD
         {
 			try
 			{
-                var r = this.com.Divipol((object[])pDataIn, out var aux, out pStError);
+                var r = this.channel.Divipol((object[])pDataIn, out var aux, out pStError);
                 pDataOut = aux;
                 return r;
             }
@@ -491,11 +491,11 @@ namespace KNmCentpBD
 			}
 			catch (CommunicationException exception)
 			{
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
 			}
 			catch (TimeoutException exception)
 			{
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.InactivityMessage);
 			}
 			catch (Exception exception)
 			{
@@ -510,13 +510,13 @@ namespace KNmCentpBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_address, this.g_project);
             // Only a login result of 1 is treated as failure and throws with the server's error
             // text. ProgramLogin returns 0 on communication loss or timeout, so that case does not
             // throw here and the caller goes on to the retry.
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_txtError) == 1)
             {
-                throw new COMException(this.g_Txterror);
+                throw new COMException(this.g_txtError);
             }
         }
 
@@ -525,15 +525,15 @@ namespace KNmCentpBD
         /// with a new one, aborting the old one. Any earlier login must be repeated on the new
         /// channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string project)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            if (this.com != null)
+            this.g_address = address;
+            this.g_project = project;
+            if (this.channel != null)
             {
-                ((IClientChannel)this.com).Abort();
+                ((IClientChannel)this.channel).Abort();
             }
-            this.com = new ServiceWrapper<ICentpServiceContract>(valueA, valueB).Channel;
+            this.channel = new ServiceWrapper<ICentpServiceContract>(address, project).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -542,17 +542,17 @@ namespace KNmCentpBD
 
         public void Dispose()
         {
-            if (this.com != null)
+            if (this.channel != null)
             {
                 // A faulted WCF channel must be aborted, because Close on a faulted channel
                 // throws. A healthy one is closed gracefully.
-                if (((IClientChannel)this.com).State == CommunicationState.Faulted)
+                if (((IClientChannel)this.channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)this.com).Abort();
+                    ((IClientChannel)this.channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)this.com).Close();
+                    ((IClientChannel)this.channel).Close();
                 }
             }
         }
@@ -561,7 +561,7 @@ namespace KNmCentpBD
 		/// Fixed inactivity message used in place of the exception text for timeouts, and for
 		/// communication errors in several methods.
 		/// </summary>
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 	}
 
 	/// <summary>
@@ -575,9 +575,9 @@ namespace KNmCentpBD
         /// <summary>
         /// Metodo que agrega la direccion del appserver
         /// </summary>
-        /// <param name="valueA">Direccion del appserver</param>
-        /// <param name="valueB">Proyecto al cual se desea Conectar</param>
-		void Set_Appserver(string valueA, string valueB);
+        /// <param name="address">Direccion del appserver</param>
+        /// <param name="project">Proyecto al cual se desea Conectar</param>
+		void Set_Appserver(string address, string project);
 
         /// <summary>
         /// Metodo que autentica al usuario y verifica que sea valido
