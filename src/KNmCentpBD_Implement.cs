@@ -32,8 +32,7 @@ namespace KNmCentpBD
         {
             try
             {
-                var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return r == null ? DBNull.Value : r;
+                return this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException exception)
             {
@@ -45,14 +44,12 @@ namespace KNmCentpBD
                 // the sibling catches, so a second failure reaches the caller unwrapped, not as
                 // COMException.
                 this.InicializaServer();
-				var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return r == null ? DBNull.Value : r;
+                return this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
             catch (TimeoutException)
             {
                 this.InicializaServer();
-				var r = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return r == null ? DBNull.Value : r;
+                return this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
             catch (Exception exception)
             {
@@ -75,13 +72,13 @@ namespace KNmCentpBD
             }
             // A DBNull Params becomes "", which is then wrapped below. The server receives { "" }
             // and never a DBNull.
-            if ((Params is DBNull) == true)
+            if (Params is DBNull)
             {
                 Params = "";
             }
             // An existing object[] is passed as is. Any other scalar is wrapped, so 5 becomes { 5
             // } and "" becomes { "" }.
-            object[] paramArray = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+            object[] paramArray = Params as object[] ?? new object[] { Params };
             try
             {
                 var recordset = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
